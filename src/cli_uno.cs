@@ -229,7 +229,7 @@ namespace cli_uno
 			{ //handle XInterface.equals
 				// Equals gets one argument; a plain object has no real proxy and compares false,
 				// as does a proxy of another kind.
-				RealProxy oppProxy = RemotingServices.GetRealProxy (objects[0]);
+				RealProxy oppProxy = RemotingServices.IsTransparentProxy (objects[0]) ? RemotingServices.GetRealProxy (objects[0]) : null;
 				if (null != oppProxy)
 				{
 					UnoInterfaceProxy uiProxy = oppProxy as UnoInterfaceProxy;
