@@ -9,7 +9,6 @@ namespace unoidl.test
 {
 	public interface XBase
 	{
-		int twice (int a);
 	}
 
 	public interface XCalc : XBase
@@ -37,7 +36,7 @@ namespace cli_uno.Tests
 		public void StartAndMap ()
 		{
 			Bridge* bridge = Bridge.create ();
-			_uno_Interface* pUnoI = _uno_Interface.create ((unoI, sMethodName, args) => null);
+			_uno_Interface* pUnoI = host ();
 			object proxy = map (bridge, pUnoI, "map;1");
 			Assert.Equal (3, bridge->m_nRefCount);
 			Assert.Equal (2, pUnoI->m_nRefCount);
