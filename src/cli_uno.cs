@@ -79,7 +79,7 @@ namespace cli_uno
 		/// <summary>
 		/// Shared by all proxies; null until assigned.
 		/// </summary>
-		public static unsafe Cli_environment g_cli_env = null;
+		public static Cli_environment g_cli_env = null;
 
 	}
 
@@ -92,7 +92,7 @@ namespace cli_uno
 		public unsafe _typelib_InterfaceTypeDescription* m_typeDesc;
 		public unsafe Bridge* m_bridge;
 
-		unsafe private void _Dispose()
+		private void _Dispose()
 		{
 			cbe ();
 		}
