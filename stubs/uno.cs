@@ -59,7 +59,7 @@ namespace rtl
 		public static OUString create (String s)
 		{
 			OUString str;
-			str.m_pData = Marshal.AllocHGlobal (sizeof (int) + 2 * s.Length);
+			str.m_pData = Marshal.AllocHGlobal (sizeof (int) + sizeof (char) * s.Length);
 			*(int*)str.m_pData = s.Length;
 			Marshal.Copy (s.ToCharArray (), 0, str.m_pData + sizeof (int), s.Length);
 			return str;
