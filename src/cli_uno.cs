@@ -198,7 +198,7 @@ namespace cli_uno
 			UnoInterfaceProxy proxy = new UnoInterfaceProxy (bridge, pUnoI, pTd, oid);
 			// The transparent proxy, not this RealProxy, is registered and handed to callers.
 			object transProxy = proxy.GetTransparentProxy ();
-			CliEnvHolder.g_cli_env.registerInterface (transProxy, Module1.blp (*(long*)oid));
+			CliEnvHolder.g_cli_env.registerInterface (transProxy, proxy.getOid ());
 			return transProxy;
 		}
 
